@@ -1,0 +1,7 @@
+namespace Shell.NET.TextReplace
+{
+	/// <summary>テキスト置換ライブラリ： Shell.NET.TextReplace (名前空間ドキュメント)</summary>
+	class NamespaceDoc
+	{
+	}
+}
