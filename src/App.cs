@@ -116,8 +116,8 @@ namespace Shell.NET.TextReplace
 			// order of these calls does not matter.
 			src = src.Replace("${lt}", "<");
 			src = src.Replace("${gt}", ">");
-			src = src.Replace("${qt}", "'");
-			src = src.Replace("${qs}", "\"");
+			src = src.Replace("${qt}", "\"");
+			src = src.Replace("${qs}", "'");
 			src = src.Replace("${sp}", " ");
 
 			return src;

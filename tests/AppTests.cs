@@ -38,7 +38,7 @@ namespace Shell.NET.TextReplace.Tests
 		[InlineData("a.c abc\n", ".a ba\n", "-r", "(a)(.)c", "$2$1")]
 		[InlineData("Hello hello\n", "bye bye\n", "--ignore-case", "hello", "bye")]
 		[InlineData("ab\ncd", "aXd", "-s", "-r", "b.c", "X")]
-		[InlineData("a b\n", "<b\n", "-x", "a${sp}", "${lt}")]
+		[InlineData("a 'b\n", "<\"b\n", "-x", "a${sp}${qs}", "${lt}${qt}")]
 		public void ReplacesStdInToStdOut(string input, string expected, params string[] args)
 		{
 			Assert.Equal((0, expected), Run(input, args));
